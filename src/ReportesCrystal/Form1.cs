@@ -178,8 +178,8 @@ namespace ReportesCrystal
                             }
                             // The form closes once the mail is drafted or sent. It does not wait
                             // for the user to act on the Outlook window, since Display(false)
-                            // returns right away.
-                            Close();
+                            // returns right away. It is closed after Load, which Mono needs.
+                            BeginInvoke(new MethodInvoker(Close));
                         }
                     }
                 }

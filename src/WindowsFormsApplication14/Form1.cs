@@ -307,14 +307,18 @@ namespace WindowsFormsApplication14
 
                                 System.Diagnostics.Process.Start(@"C:\Program Files\Mozilla Thunderbird\thunderbird", valor);
                             }
+                            else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                                // Mono no pasa un archivo que no es programa a xdg-open: se le da directamente.
+                                System.Diagnostics.Process.Start("xdg-open", '"' + archivoSalida + '"');
                             else
                                 System.Diagnostics.Process.Start(archivoSalida);
                         }
 
 
 
-                        // The form closes once the PDF is handed off, whatever the outcome.
-                        Close();
+                        // The form closes once the PDF is handed off, whatever the outcome,
+                        // after Load, which Mono needs.
+                        BeginInvoke(new MethodInvoker(Close));
 
                     }
 
