@@ -22,9 +22,11 @@ public class ReportesCrystalTests
     [Fact]
     public void UnAsientoSeCargaConSusParametrosYLosDeLosSubreportes()
     {
-        var reporte = Ayuda.Reporte_De(Abrir("0", "", Ayuda.Reporte, "125"));
+        Ayuda.Ajustes("ReportesCrystal", "DbUsuario", "contable");
+        var reporte = Ayuda.Reporte_De(Ayuda.Mostrar(() => new Form1(new[] { Ayuda.Reporte, "125" })));
 
         Assert.Equal("Comprobante de Asiento", reporte.Name);
+        Assert.Equal("contable", reporte.Usuario);
         Assert.Equal(1, reporte.Parametros["@Id_Empresa"]);
         Assert.Equal(125, reporte.Parametros["@N_AsientoGlobal"]);
         Assert.Equal(1, reporte.Parametros["@Flag_Terceros"]);

@@ -19,7 +19,8 @@ public class WindowsFormsApplication14Tests
     public void UnAsientoDeLaEmpresaSeCargaYSeExportaEnSuCarpeta()
     {
         Ayuda.Carpeta();
-        var form = Abrir("POP", null, Ayuda.Reporte, "125", "", "FAC-1", "7", "EMPRESA7");
+        Ayuda.Ajustes("WindowsFormsApplication14", "DbUsuario", "contable");
+        var form = Ayuda.Mostrar(() => new Form1(new[] { Ayuda.Reporte, "125", "", "FAC-1", "7", "EMPRESA7" }));
         var reporte = Ayuda.Reporte_De(form);
 
         Assert.Equal(7, reporte.Parametros["@Id_Empresa"]);
@@ -27,7 +28,7 @@ public class WindowsFormsApplication14Tests
         Assert.Equal(1, reporte.Parametros["@Flag_Terceros"]);
         Assert.Equal(125, reporte.Subreports[1].Parametros["@N_AsientoGlobal"]);
         Assert.Equal(125, reporte.Subreports[2].Parametros["@N_AsientoGlobal"]);
-        Assert.Contains("(Usuario: DB_USER)", File.ReadAllText(Path.Combine(Exportados, "EMPRESA7", "FAC-1.PDF")));
+        Assert.Contains("(Usuario: contable)", File.ReadAllText(Path.Combine(Exportados, "EMPRESA7", "FAC-1.PDF")));
         Assert.True(form.Visible);
     }
 
@@ -44,10 +45,11 @@ public class WindowsFormsApplication14Tests
     }
 
     [Fact]
-    public void UnNumeroQueNoEsNumeroNoCargaNiExporta()
+    public void UnNumeroQueNoEsNumeroOCeroNoCargaNiExporta()
     {
         Ayuda.Carpeta();
         Assert.Null(Ayuda.Reporte_De(Abrir("POP", null, Ayuda.Reporte, "abc", "")));
+        Assert.Null(Ayuda.Reporte_De(Abrir("POP", null, Ayuda.Reporte, "0", "a@x.y")));
         Assert.False(Directory.Exists(Exportados));
     }
 

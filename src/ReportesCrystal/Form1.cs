@@ -64,7 +64,7 @@ namespace ReportesCrystal
                     if (v3 > 0)
                     {
                         // A value of zero matches neither this branch nor the negative one, so no
-                        // report is loaded or given parameters.
+                        // report is loaded, given parameters, exported or mailed.
                         repdoc.Load(v1);
                         // Valiables para el Reporte 
                         repdoc.SetParameterValue("@Id_Empresa", 1);
@@ -76,7 +76,7 @@ namespace ReportesCrystal
                         repdoc.SetParameterValue("@N_AsientoGlobal", v3, repdoc.Subreports[1].Name.ToString());
                         repdoc.SetParameterValue("@N_AsientoGlobal", v3, repdoc.Subreports[2].Name.ToString());
 
-                        repdoc.SetDatabaseLogon("sintiaw", "<password>");     
+                        repdoc.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);     
                         crystalReportViewer1.ReportSource = repdoc;
                         crystalReportViewer1.Refresh();
                  }
@@ -98,13 +98,13 @@ namespace ReportesCrystal
                         repdoc.SetParameterValue("@Numero_Hasta", -1 * v3);
                         repdoc.SetParameterValue("@Importe", string.Empty);
                         repdoc.SetParameterValue("@Id_Empresa", 1);                       
-                        repdoc.SetDatabaseLogon("sintiaw", "<password>");
+                        repdoc.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);
                         crystalReportViewer1.ReportSource = repdoc;
                         crystalReportViewer1.Refresh();
                     }         
                     // Verifica si hay en parametro para ver si se envia el mail o no.
                     // El Cuarto Parametro es el Nombre del PDF
-                    if (_args.Length > 2)
+                    if (_args.Length > 2 && v3 != 0)
                     {
                         // By default the PDF is named after the number, so a preview of -125 is
                         // saved as "-125.PDF". A fourth argument replaces this name.

@@ -66,51 +66,55 @@ namespace WindowsFormsApplication14
                 string mailTo = emailDestinatario;
                 string cuerpo = cuerpoMensaje;
                 string titulo = asunto;
-                MailMessage mailMessage = new MailMessage();
-
-
-
-                mailMessage.From = new MailAddress(mailFrom);
-
-                // The body is sent as HTML, so CRLF pairs become line breaks; a lone "\n" is left
-                // as is.
-                string cuerpo_corregido = cuerpo.Replace("\r\n", "<br />");
-
-                mailMessage.Body = cuerpo_corregido;
-                mailMessage.IsBodyHtml = true;
-
-                char delimiterChar = Convert.ToChar(";");
-
-                string destinatarios = mailTo;
-                char[] delimiter = { delimiterChar };
-                // Recipients are separated by ';' and trimmed; an empty entry, as after a trailing
-                // ';', makes To.Add throw, which is reported below and returns false.
-                foreach (string a in destinatarios.Split(delimiter))
+                using (MailMessage mailMessage = new MailMessage())
                 {
-                    mailMessage.To.Add(a.Trim());
+
+
+
+                    mailMessage.From = new MailAddress(mailFrom);
+
+                    // The body is sent as HTML, so CRLF pairs become line breaks; a lone "\n" is left
+                    // as is.
+                    string cuerpo_corregido = cuerpo.Replace("\r\n", "<br />");
+
+                    mailMessage.Body = cuerpo_corregido;
+                    mailMessage.IsBodyHtml = true;
+
+                    char delimiterChar = Convert.ToChar(";");
+
+                    string destinatarios = mailTo;
+                    char[] delimiter = { delimiterChar };
+                    // Recipients are separated by ';' and trimmed; an empty entry, as after a trailing
+                    // ';', makes To.Add throw, which is reported below and returns false.
+                    foreach (string a in destinatarios.Split(delimiter))
+                    {
+                        mailMessage.To.Add(a.Trim());
+                    }
+
+                    mailMessage.Subject = titulo;
+
+                    mailMessage.Attachments.Add(new Attachment(archivoAdjunto));
+
+                    using (SmtpClient smtpClient = new SmtpClient(smtpServer))
+                    {
+
+                        smtpClient.EnableSsl = useSll;
+                        smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+                        // The port is only set with SSL on; otherwise the client's default port stays.
+                        if (smtpClient.EnableSsl)
+                            smtpClient.Port = portSll;
+
+                        // Setting Credentials on the next line replaces whatever this property assigned,
+                        // so the explicit user and password are what get sent.
+                        smtpClient.UseDefaultCredentials = UseDefaultCredentials;
+
+                        smtpClient.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassUser);
+
+                        smtpClient.Send(mailMessage);
+
+                        return true;
+                    }
                 }
-
-                mailMessage.Subject = titulo;
-
-                mailMessage.Attachments.Add(new Attachment(archivoAdjunto));
-
-                SmtpClient smtpClient = new SmtpClient(smtpServer);
-
-                smtpClient.EnableSsl = useSll;
-                smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                // The port is only set with SSL on; otherwise the client's default port stays.
-                if (smtpClient.EnableSsl)
-                    smtpClient.Port = portSll;
-
-                // Setting Credentials on the next line replaces whatever this property assigned,
-                // so the explicit user and password are what get sent.
-                smtpClient.UseDefaultCredentials = UseDefaultCredentials;
-
-                smtpClient.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassUser);
-
-                smtpClient.Send(mailMessage);
-
-                return true;
             }
             catch (Exception ex)
             {
@@ -164,7 +168,7 @@ namespace WindowsFormsApplication14
 
                 // A positive number selects a voucher by global entry number; a negative one uses
                 // its magnitude as both range ends, e.g. -123 gives 123 to 123. Zero matches
-                // neither branch.
+                // neither branch, so nothing is loaded, exported or sent.
                 if (numero > 0)
                 {
                     cr.Load(strNrptfile);
@@ -179,7 +183,7 @@ namespace WindowsFormsApplication14
                     cr.SetParameterValue("@N_AsientoGlobal", numero, cr.Subreports[2].Name.ToString());
 
 
-                    cr.SetDatabaseLogon("DB_USER", "DB_PASSWORD");
+                    cr.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);
                     crystalReportViewer1.ReportSource = cr;
                     crystalReportViewer1.Refresh();
                 }
@@ -194,13 +198,13 @@ namespace WindowsFormsApplication14
                     cr.SetParameterValue("@Numero_Hasta", (-1 * numero));
                     cr.SetParameterValue("@Importe", string.Empty);
                     cr.SetParameterValue("@Id_Empresa", EstaEmpresa);
-                    cr.SetDatabaseLogon("DB_USER", "DB_PASSWORD");
+                    cr.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);
                     crystalReportViewer1.ReportSource = cr;
                     crystalReportViewer1.Refresh();
                     
                 }
 
-                if (_args.Length > 2)
+                if (_args.Length > 2 && numero != 0)
                 {
                     // The file name defaults to the number, e.g. 123 gives "123.PDF".
                     string nombreArchivo = numero.ToString();
