@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Windows.Forms;
 using CrystalDecisions.Shared;
 using System.IO;
-using backend = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ReportesCrystal
 {
@@ -151,9 +151,9 @@ namespace ReportesCrystal
                         if (para != string.Empty)
                         {
                               // crea el Objeto Outlook 
-                            backend.Application oApp = new backend.Application();
+                            Outlook.Application oApp = new Outlook.Application();
                             // Crea el mensaje 
-                            backend.MailItem oMsg = (backend.MailItem)oApp.CreateItem(backend.OlItemType.olMailItem);
+                            Outlook.MailItem oMsg = (Outlook.MailItem)oApp.CreateItem(Outlook.OlItemType.olMailItem);
                             oMsg.Subject = Subject;
                             // Adjunta el archivo. 
                             oMsg.Attachments.Add(adjunto, Type.Missing, Type.Missing, Type.Missing);
@@ -163,7 +163,7 @@ namespace ReportesCrystal
                             oMsg.HTMLBody = "<html><body>" + enviado2 + " <strong> </strong> </body></html>";
                      
                             // Envia Email en Alta  
-                            oMsg.Importance = backend.OlImportance.olImportanceHigh;                          
+                            oMsg.Importance = Outlook.OlImportance.olImportanceHigh;                          
                             // Display to the user
                             oMsg.Display(false);
                          
