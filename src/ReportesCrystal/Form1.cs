@@ -28,17 +28,17 @@ namespace ReportesCrystal
         private void Form1_Load(object sender, EventArgs e)
         {
             // Declaracion de variables 
-            string v1 = string.Empty;
-            int v3;
-            bool op;
+            string archivoReporte = string.Empty;
+            int numero;
+            bool esNumero;
             string enviado = "";
             // Si existe una path del Reporte Lo carga y lo muestra . 
             if (_args.Length == 1)
             {
-                v1 = _args[0];
+                archivoReporte = _args[0];
                 CrystalDecisions.CrystalReports.Engine.ReportDocument repdoc =
                       new CrystalDecisions.CrystalReports.Engine.ReportDocument();
-                  repdoc.Load(v1);
+                  repdoc.Load(archivoReporte);
                  crystalReportViewer1.ReportSource = repdoc;
                  crystalReportViewer1.Refresh();
             }
@@ -47,34 +47,34 @@ namespace ReportesCrystal
             if (_args.Length > 1)
             {
                 // Carga valores comunes para Reporte y Envio de correos electronicos.
-                op = Int32.TryParse(_args[1].ToString(), out v3);
+                esNumero = Int32.TryParse(_args[1].ToString(), out numero);
                 string nombre_pdf = "";
                 string Subject = "Comprobante Enviado";
-                string enviado2 = "";
+                string cuerpo = "";
                 
                 //Valores comunes del reporte.        
-                v1 = _args[0];
+                archivoReporte = _args[0];
                 // If the second argument is not an integer, no report is loaded and the viewer
                 // stays empty.
-                if (op == true)
+                if (esNumero == true)
                 {
                     CrystalDecisions.CrystalReports.Engine.ReportDocument repdoc = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
 
                     // Si es un numero positivo este va a ser un Numero de Asiento , Para operaciones normales  
-                    if (v3 > 0)
+                    if (numero > 0)
                     {
                         // A value of zero matches neither this branch nor the negative one, so no
                         // report is loaded, given parameters, exported or mailed.
-                        repdoc.Load(v1);
+                        repdoc.Load(archivoReporte);
                         // Valiables para el Reporte 
                         repdoc.SetParameterValue("@Id_Empresa", 1);
-                        repdoc.SetParameterValue("@N_AsientoGlobal", v3);
+                        repdoc.SetParameterValue("@N_AsientoGlobal", numero);
                         repdoc.SetParameterValue("@Flag_Terceros", 1);
                         repdoc.SetParameterValue("@Flag_Proforma", 0);
                         repdoc.SetParameterValue("@Flag_Rendicion", 0);
                         // Variables para el los Subreportes . 
-                        repdoc.SetParameterValue("@N_AsientoGlobal", v3, repdoc.Subreports[1].Name.ToString());
-                        repdoc.SetParameterValue("@N_AsientoGlobal", v3, repdoc.Subreports[2].Name.ToString());
+                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[1].Name.ToString());
+                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[2].Name.ToString());
 
                         repdoc.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);     
                         crystalReportViewer1.ReportSource = repdoc;
@@ -83,9 +83,9 @@ namespace ReportesCrystal
 
                     // Si es menor a 0 es un preasiento , esto nos sirve para hacer previsualizaciones 
                     // de los Comprobantes. 
-                    if (v3 < 0)
+                    if (numero < 0)
                     {
-                        repdoc.Load(v1);
+                        repdoc.Load(archivoReporte);
                         // Valiables para el Reporte 
                         repdoc.SetParameterValue("@Id_Cliente", 0);
                         repdoc.SetParameterValue("@Desde", "01/01/2001");
@@ -94,8 +94,8 @@ namespace ReportesCrystal
                         // The negative number is turned into a positive voucher number, for
                         // example -125 becomes 125. Using it as both the lower and the upper bound
                         // selects that single voucher.
-                        repdoc.SetParameterValue("@Numero_Desde", -1 * v3);
-                        repdoc.SetParameterValue("@Numero_Hasta", -1 * v3);
+                        repdoc.SetParameterValue("@Numero_Desde", -1 * numero);
+                        repdoc.SetParameterValue("@Numero_Hasta", -1 * numero);
                         repdoc.SetParameterValue("@Importe", string.Empty);
                         repdoc.SetParameterValue("@Id_Empresa", 1);                       
                         repdoc.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);
@@ -104,11 +104,11 @@ namespace ReportesCrystal
                     }         
                     // Verifica si hay en parametro para ver si se envia el mail o no.
                     // El Cuarto Parametro es el Nombre del PDF
-                    if (_args.Length > 2 && v3 != 0)
+                    if (_args.Length > 2 && numero != 0)
                     {
                         // By default the PDF is named after the number, so a preview of -125 is
                         // saved as "-125.PDF". A fourth argument replaces this name.
-                        nombre_pdf = v3.ToString();
+                        nombre_pdf = numero.ToString();
 
                         // Asunto del Email
                    
@@ -127,11 +127,11 @@ namespace ReportesCrystal
                             // name.
                             if (string.IsNullOrEmpty(bodymail))
                             {
-                                enviado2 = "Se adjunta comprobante " + enviado + "  de acuerdo a lo normado por la Resolución General AFIP 3749/2015. <br />Se solicita confirmar la recepción del presente. <br /> Sin otro particular, saluda muy atte ";
+                                cuerpo = "Se adjunta comprobante " + enviado + "  de acuerdo a lo normado por la Resolución General AFIP 3749/2015. <br />Se solicita confirmar la recepción del presente. <br /> Sin otro particular, saluda muy atte ";
                             }
                             else
                             {
-                                enviado2 = "Se adjunta comprobante " + enviado + "  " + bodymail;
+                                cuerpo = "Se adjunta comprobante " + enviado + "  " + bodymail;
                             }
                    
                         }    
@@ -158,9 +158,9 @@ namespace ReportesCrystal
                             // Adjunta el archivo. 
                             oMsg.Attachments.Add(adjunto, Type.Missing, Type.Missing, Type.Missing);
                             oMsg.To = para;
-                            // Only three arguments means enviado2 is still empty, so the body
+                            // Only three arguments means cuerpo is still empty, so the body
                             // holds just the HTML wrapper.
-                            oMsg.HTMLBody = "<html><body>" + enviado2 + " <strong> </strong> </body></html>";
+                            oMsg.HTMLBody = "<html><body>" + cuerpo + " <strong> </strong> </body></html>";
                      
                             // Envia Email en Alta  
                             oMsg.Importance = Outlook.OlImportance.olImportanceHigh;                          

@@ -58,7 +58,7 @@ namespace WindowsFormsApplication14
             }
         }
      
-        private bool sendMailSMTP( string nombreRemitente, string emailRemitente, string smtpServer, string smtpUser, string smtpPassUser,bool useSll,int portSll, string emailDestinatario, string asunto, string cuerpoMensaje, string archivoAdjunto,bool UseDefaultCredentials)
+        private bool sendMailSMTP( string nombreRemitente, string emailRemitente, string smtpServer, string smtpUser, string smtpPassUser,bool useSsl,int portSsl, string emailDestinatario, string asunto, string cuerpoMensaje, string archivoAdjunto,bool UseDefaultCredentials)
         {
             try
             {
@@ -98,11 +98,11 @@ namespace WindowsFormsApplication14
                     using (SmtpClient smtpClient = new SmtpClient(smtpServer))
                     {
 
-                        smtpClient.EnableSsl = useSll;
+                        smtpClient.EnableSsl = useSsl;
                         smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                         // The port is only set with SSL on; otherwise the client's default port stays.
                         if (smtpClient.EnableSsl)
-                            smtpClient.Port = portSll;
+                            smtpClient.Port = portSsl;
 
                         // Setting Credentials on the next line replaces whatever this property assigned,
                         // so the explicit user and password are what get sent.
@@ -134,9 +134,9 @@ namespace WindowsFormsApplication14
             // With a single argument the report is only shown, without parameters.
             if (_args.Length == 1)
             {
-                string strN = _args[0];
+                string archivoReporte = _args[0];
                 ReportDocument cr = new ReportDocument();
-                cr.Load(strN);
+                cr.Load(archivoReporte);
                 crystalReportViewer1.ReportSource = cr;
                 crystalReportViewer1.Refresh();
             }
