@@ -47,7 +47,7 @@ namespace ReportesCrystal
             if (_args.Length > 1)
             {
                 // Carga valores comunes para Reporte y Envio de correos electronicos.
-                esNumero = Int32.TryParse(_args[1].ToString(), out numero);
+                esNumero = Int32.TryParse(_args[1], out numero);
                 string nombre_pdf = "";
                 string Subject = "Comprobante Enviado";
                 string cuerpo = "";
@@ -73,8 +73,8 @@ namespace ReportesCrystal
                         repdoc.SetParameterValue("@Flag_Proforma", 0);
                         repdoc.SetParameterValue("@Flag_Rendicion", 0);
                         // Variables para el los Subreportes . 
-                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[1].Name.ToString());
-                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[2].Name.ToString());
+                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[1].Name);
+                        repdoc.SetParameterValue("@N_AsientoGlobal", numero, repdoc.Subreports[2].Name);
 
                         repdoc.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);     
                         crystalReportViewer1.ReportSource = repdoc;
@@ -145,7 +145,6 @@ namespace ReportesCrystal
                         repdoc.ExportToDisk(ExportFormatType.PortableDocFormat, targetPath);
                         // Envia el Email con el PDF adjunto.
                         string para = _args[2];
-                        string adjunto = targetPath;
                         // An empty recipient skips the mail, and the form then stays open showing
                         // the report.
                         if (para != string.Empty)
@@ -156,7 +155,7 @@ namespace ReportesCrystal
                             Outlook.MailItem oMsg = (Outlook.MailItem)oApp.CreateItem(Outlook.OlItemType.olMailItem);
                             oMsg.Subject = Subject;
                             // Adjunta el archivo. 
-                            oMsg.Attachments.Add(adjunto, Type.Missing, Type.Missing, Type.Missing);
+                            oMsg.Attachments.Add(targetPath, Type.Missing, Type.Missing, Type.Missing);
                             oMsg.To = para;
                             // Only three arguments means cuerpo is still empty, so the body
                             // holds just the HTML wrapper.

@@ -62,36 +62,28 @@ namespace WindowsFormsApplication14
         {
             try
             {
-                string mailFrom = emailRemitente;
-                string mailTo = emailDestinatario;
-                string cuerpo = cuerpoMensaje;
-                string titulo = asunto;
                 using (MailMessage mailMessage = new MailMessage())
                 {
 
 
 
-                    mailMessage.From = new MailAddress(mailFrom);
+                    mailMessage.From = new MailAddress(emailRemitente);
 
                     // The body is sent as HTML, so CRLF pairs become line breaks; a lone "\n" is left
                     // as is.
-                    string cuerpo_corregido = cuerpo.Replace("\r\n", "<br />");
+                    string cuerpo_corregido = cuerpoMensaje.Replace("\r\n", "<br />");
 
                     mailMessage.Body = cuerpo_corregido;
                     mailMessage.IsBodyHtml = true;
 
-                    char delimiterChar = Convert.ToChar(";");
-
-                    string destinatarios = mailTo;
-                    char[] delimiter = { delimiterChar };
                     // Recipients are separated by ';' and trimmed; an empty entry, as after a trailing
                     // ';', makes To.Add throw, which is reported below and returns false.
-                    foreach (string a in destinatarios.Split(delimiter))
+                    foreach (string a in emailDestinatario.Split(';'))
                     {
                         mailMessage.To.Add(a.Trim());
                     }
 
-                    mailMessage.Subject = titulo;
+                    mailMessage.Subject = asunto;
 
                     mailMessage.Attachments.Add(new Attachment(archivoAdjunto));
 
@@ -127,7 +119,6 @@ namespace WindowsFormsApplication14
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            string strCommandTextActual = string.Empty;
             string a_subject = "";
             
 
@@ -147,7 +138,7 @@ namespace WindowsFormsApplication14
             int numero = 0;
             // A non-numeric second argument leaves resultado false, so nothing is loaded, exported
             // or sent.
-            var resultado = int.TryParse(_args[1].ToString(), out numero);
+            var resultado = int.TryParse(_args[1], out numero);
 
             string cuerpoDocumento = "";
             string asunto = "Comprobante Enviado";
@@ -179,8 +170,8 @@ namespace WindowsFormsApplication14
                     cr.SetParameterValue("@Flag_Rendicion", 0);
 
                     // Subreport indexes 1 and 2 must exist in the loaded report, or this throws.
-                    cr.SetParameterValue("@N_AsientoGlobal", numero, cr.Subreports[1].Name.ToString());
-                    cr.SetParameterValue("@N_AsientoGlobal", numero, cr.Subreports[2].Name.ToString());
+                    cr.SetParameterValue("@N_AsientoGlobal", numero, cr.Subreports[1].Name);
+                    cr.SetParameterValue("@N_AsientoGlobal", numero, cr.Subreports[2].Name);
 
 
                     cr.SetDatabaseLogon(ConfigurationManager.AppSettings["DbUsuario"], ConfigurationManager.AppSettings["DbPassWord"]);
@@ -255,7 +246,6 @@ namespace WindowsFormsApplication14
                     cr.ExportToDisk(ExportFormatType.PortableDocFormat, archivoSalida);
 
                     string emailDestinatario = _args[2];
-                    string archivoAdjunto = archivoSalida;
 
                     // With an empty recipient the PDF is only saved and the form stays open.
                     if (emailDestinatario != string.Empty)
@@ -290,9 +280,9 @@ namespace WindowsFormsApplication14
                             {
                                 puertoSsl = int.Parse(ConfigurationManager.AppSettings["puertoSSL"].Trim());
 
-                                MessageBox.Show("nombreRemitente:" + nombreRemitente + "\nemailRemitente:" + emailRemitente + "\nsmtpServer:" + smtpServer + "\nsmtpUsuario:" + smtpUser + "\nbUsaSSL:" + usaSsl + "\npuertoSSL:" + puertoSsl + "\nmailTo:" + emailDestinatario + "\nasunto:" + titulo + "\ncuerpo:" + cuerpoDocumento + "\nattach" + archivoAdjunto + "\n");
+                                MessageBox.Show("nombreRemitente:" + nombreRemitente + "\nemailRemitente:" + emailRemitente + "\nsmtpServer:" + smtpServer + "\nsmtpUsuario:" + smtpUser + "\nbUsaSSL:" + usaSsl + "\npuertoSSL:" + puertoSsl + "\nmailTo:" + emailDestinatario + "\nasunto:" + titulo + "\ncuerpo:" + cuerpoDocumento + "\nattach" + archivoSalida + "\n");
 
-                                ok = sendMailSMTP ( nombreRemitente,  emailRemitente,  smtpServer,  smtpUser,  smtpPassWord,  usaSsl,  puertoSsl,  emailDestinatario,  titulo,  cuerpoDocumento,  archivoAdjunto, useDefaultCredentials);
+                                ok = sendMailSMTP ( nombreRemitente,  emailRemitente,  smtpServer,  smtpUser,  smtpPassWord,  usaSsl,  puertoSsl,  emailDestinatario,  titulo,  cuerpoDocumento,  archivoSalida, useDefaultCredentials);
                             }
                            
                         }
@@ -300,11 +290,6 @@ namespace WindowsFormsApplication14
                         {
                             if (ConfigurationManager.AppSettings["TipoServidor"] == "THUNDERBIRD")
                             {
-                                bool ok = false; 
-
-                                string titulo = ConfigurationManager.AppSettings["Asunto"];
-                                string nombreRemitente = ConfigurationManager.AppSettings["NombreRemitente"];
-
                                 // Thunderbird's -compose takes comma-separated key="value" pairs;
                                 // the subject here is the fourth argument, not the configured one.
                                 string valor = " -compose to=" + '"' + emailDestinatario + '"' + "," + "body=" + '"' + cuerpoDocumento + '"' + "," + "subject=" + '"' + a_subject + '"' + "," + "attachment=" + '"' + archivoSalida + '"';
